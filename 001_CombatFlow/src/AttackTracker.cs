@@ -31,7 +31,7 @@ internal static class AttackTracker
         bool wasRelaunched = Canceller.TryConsumeRelaunch(out var dtSinceCancel);
         if (atk == null || !ReviewLog.On) return;
         AttackKind kind = AttackClassifier.Classify(atk.m_attackAnimation);
-        if (kind == AttackKind.Other) return;
+        if (kind == AttackKind.None) return;
 
         string lvl = atk.m_currentAttackCainLevel.ToString();
         ReviewLog.Write("attack_start", ("kind", kind.ToString()), ("lvl", lvl), ("levels", atk.m_attackChainLevels.ToString()),
@@ -45,7 +45,7 @@ internal static class AttackTracker
         Attack? atk = player.m_currentAttack;
         if (atk == null || player.GetCurrentWeapon() == null || player.m_animator == null) return;
         AttackKind kind = AttackClassifier.Classify(atk.m_attackAnimation);
-        if (kind == AttackKind.Other) return;
+        if (kind == AttackKind.None) return;
 
         int shot = Counter.Register(atk);
 

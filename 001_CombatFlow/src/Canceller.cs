@@ -254,7 +254,7 @@ internal static class Canceller
 
         RecoveryDecision decision = RecoveryPolicy.Decide(InFlight, inEmote, inTrans, charging,
             fullyInEmoteFor, now - LastCancelTime);
-        if (decision.Action == RecoveryAction.Nothing) return;
+        if (decision.Action == RecoveryAction.None) return;
 
         // Stop sends emote_stop; expire only drops tracking. Both clear the trigger and InFlight.
         if (decision.Action == RecoveryAction.Stop) SendEmoteStop(p, a);
@@ -282,7 +282,7 @@ internal static class Canceller
     private static string ApplySpeedPlan(Player p, Animator animator, float pauseTimer)
     {
         // Without m_animEvent the animator speed is set to 1 regardless of the plan.
-        if (SpeedPlan.For(pauseTimer).RestoreTo1 || p.m_animEvent == null)
+        if (SpeedPlan.For(pauseTimer).roll || p.m_animEvent == null)
         {
             animator.speed = 1f;
             return "speed";

@@ -66,8 +66,8 @@ namespace CombatFlow
                 }
                 switch (action.Kind)
                 {
-                    case MaxComboActionKind.StepEmote:
-                    case MaxComboActionKind.StepSwing:
+                    case MaxComboActionKind.TriggerSwing1:
+                    case MaxComboActionKind.TriggerSwing2:
                     {
                         var trigger = profileNow.TriggerFor(action.Kind);
                         var plan = Canceller.Chain(p, trigger, clipIsNext, profileNow.SwingTriggers);
@@ -84,10 +84,10 @@ namespace CombatFlow
                         LogStep(p, action.Kind, clip, _state.InstanceId, _state.Loop, plan);
                         break;
                     }
-                    case MaxComboActionKind.Adopt:
+                    case MaxComboActionKind.Progress:
                         _state = MaxComboPolicy.Next(_state, action, id, now);
                         break;
-                    case MaxComboActionKind.End:
+                    case MaxComboActionKind.CancelNow:
                     {
                         // These are read before Next replaces the state, for the log line.
                         var loop = _state.Loop;

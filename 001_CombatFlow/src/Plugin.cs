@@ -13,8 +13,8 @@ namespace CombatFlow
         {
             Settings.Bind(Config);
             ReviewLog.Log = Logger;
-            // The id is the same as the plugin GUID. UnpatchSelf in OnDestroy removes only patches
-            // made through this instance.
+            // The id is the same as the plugin GUID. UnpatchAll with this id in OnDestroy removes
+            // only the patches made under it.
             _harmony = new HarmonyLib.Harmony("Renlarex.CombatFlow");
             _harmony.PatchAll();
             Logger.LogInfo("CombatFlow 0.1.0 loaded");
@@ -22,7 +22,7 @@ namespace CombatFlow
         }
         private HarmonyLib.Harmony _harmony;
 
-        private void OnDestroy() => _harmony?.UnpatchSelf();
+        private void OnDestroy() => _harmony?.UnpatchAll(_harmony.Id);
 
         // Sample the GUI focus flag used by the hotkey gate.
         private void OnGUI() => InputGate.SampleGuiFocus();

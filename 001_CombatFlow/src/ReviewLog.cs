@@ -8,9 +8,9 @@ namespace CombatFlow
     internal static class ReviewLog
     {
         /// <summary>
-        /// This is the same gate as the lab, asked for LogKind.Cf.
+        /// This is the same gate as the lab, asked for LogKind.Review.
         /// </summary>
-        internal static bool On => Log != null && LogGate.Allows(LogKind.Cf, Plugin.Current.DebugLog, Settings.ComboLabLog);
+        internal static bool On => Log != null && LogGate.Allows(LogKind.Review, Plugin.Current.DebugLog, Settings.ComboLabLog);
 
         internal static void Write(string ev, params (string Key, string Value)[] kv)
         {
