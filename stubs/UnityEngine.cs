@@ -11,8 +11,22 @@ namespace UnityEngine
         public string name;
     }
 
+    public struct Vector3
+    {
+        public float x, y, z;
+        public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
+    }
+
+    public class Transform
+    {
+        public Vector3 forward = new Vector3(0f, 0f, 1f);
+    }
+
     public class MonoBehaviour : Object
     {
+        public Transform transform = new Transform();
+
         // Calls the named message (Awake, Update, OnGUI, OnDestroy) as the engine does, private
         // ones included.
         public void SendMessage(string methodName) =>

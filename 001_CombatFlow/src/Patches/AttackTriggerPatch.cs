@@ -1,4 +1,5 @@
 using System;
+using CombatFlow.Core;
 using HarmonyLib;
 
 namespace CombatFlow.Patches
@@ -19,7 +20,17 @@ namespace CombatFlow.Patches
             {
                 // Triggers from other humanoids are ignored.
                 if (__instance != Player.m_localPlayer) return;
-                if (__instance.m_currentAttack is null) return;
+                var atk = __instance.m_currentAttack;
+                if (atk is null) return;
+                // The lab line comes before the Enabled check: lab lines are written even with
+                // Enabled off.
+                if (ComboLab.On)
+                {
+                    var mult = LabLine.SwingMultiplier(atk.m_damageMultiplier, atk.m_lastChainDamageMultiplier,
+                        atk.m_currentAttackCainLevel, atk.m_attackChainLevels);
+                    ComboLab.Write("hit", ("anim", ComboLab.Anim(atk)), ("lvl", atk.m_currentAttackCainLevel.ToString()),
+                        ("mult", LabLine.Dp(mult, 2)));
+                }
                 var s = Plugin.Current;
                 // With Enabled off, no hit reaches AttackTracker.
                 if (!s.Enabled) return;
