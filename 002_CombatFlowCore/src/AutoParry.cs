@@ -8,6 +8,9 @@ public static class AutoParry
 
     public const float PerfectBlockTimer = 0f;
 
+    /// <summary>Seconds after raising the block within which the game counts it as timed.</summary>
+    public const float TimedBlockWindow = 0.25f;
+
     /// <summary>Whether the mod would act at all: the toggle is on and the feature switch is on.</summary>
     public static bool IsOn(CancelSettings s) => s.Enabled && s.AutoParry;
 

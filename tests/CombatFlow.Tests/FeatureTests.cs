@@ -40,7 +40,7 @@ public class FeatureTests
     }
 
     [Fact]
-    public void Auto_parry_blocks_a_hit_from_the_front_as_perfect_but_not_from_behind_or_in_a_dodge()
+    public void Auto_parry_blocks_a_hit_from_the_front_as_perfect_but_not_from_behind_or_in_a_dodge_and_a_late_block_is_plain()
     {
         using var host = new Host(Host.DebugOn + "\nCombo lab log = true", "[Combat]\nAuto perfect parry = true");
         host.Sword().m_shared.m_timedBlockBonus = 1.5f;
@@ -56,5 +56,13 @@ public class FeatureTests
         Assert.Contains("reason=dodge outcome=-", host.Lines("parry").Last());
         Assert.Equal(1, host.Player.m_perfectBlocks);
         Assert.Equal(["on=1", "on=0"], host.Lines("block").Select(l => l.Split(' ').Last().Trim()));
+
+        // Switched off, a block held past the timed window is a plain block, shield bonus or not.
+        host.Player.m_inDodge = false;
+        host.Frame(key: KeyCode.F8);
+        host.Player.m_blocking = true;
+        host.Player.m_blockTimer = 1f;
+        host.Player.Damage(new HitData { m_dir = new Vector3(0f, 0f, -1f), m_attacker = attacker });
+        Assert.Contains("reason=off outcome=blocked", host.Lines("parry").Last());
     }
 }

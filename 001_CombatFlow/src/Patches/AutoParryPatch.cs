@@ -85,8 +85,10 @@ namespace CombatFlow.Patches
             {
                 if (AutoParryPatch.Reason == null || !__result) return;
                 var blocker = __instance.GetCurrentBlocker();
-                // A guard break leaves the player staggering.
-                AutoParryPatch.Outcome = AutoParry.Outcome(blocker != null ? blocker.m_shared.m_timedBlockBonus : 1f,
+                // A guard break leaves the player staggering. The timed-block bonus stands only for
+                // a block raised within the game's timed window.
+                var timed = __instance.m_blockTimer >= 0f && __instance.m_blockTimer < AutoParry.TimedBlockWindow;
+                AutoParryPatch.Outcome = AutoParry.Outcome(blocker != null && timed ? blocker.m_shared.m_timedBlockBonus : 1f,
                     __instance.IsStaggering(), attacker != null);
             }
             catch (Exception e) { AutoParryPatch.Report(e); }
