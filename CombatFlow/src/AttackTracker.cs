@@ -49,35 +49,31 @@ internal static class AttackTracker
 
         int shot = Counter.Register(atk);
 
-        float stateSpeed = 1f;
-        float clipT = 0f;
-        string clipName = "";
-        string clipPick = ClipPick.LogValue(ClipPickResult.Current);
-        ClipTiming timing = ClipTimingCache.ForCurrent(player.m_animator, out stateSpeed, out clipName, out clipT, out clipPick) ?? NoTiming;
+        ClipTiming timing = ClipTimingCache.ForCurrent(player.m_animator, out float stateSpeed, out string clipName, out float clipT, out string clipPick) ?? NoTiming;
         string lvl = atk.m_currentAttackCainLevel.ToString();
 
         bool nextClip = clipPick == ClipPick.LogValue(ClipPickResult.Next);
-        CancelDecision ShouldFire;
-        // When MaxComboRun takes the hit, it alone decides: counted cancels as "ok", otherwise
+        CancelDecision decision;
+        // When MaxComboRun takes the hit, it alone decides: cancelNow cancels as "ok", otherwise
         // "maxcombo". Otherwise the policy gets its hit count if positive, else this attack's shot
         // number.
         if (MaxComboRun.OnHit(player, atk, kind, s, clipName, nextClip,
-                out bool counted, out int hits))
-            ShouldFire = new CancelDecision(counted, counted ? "ok" : "maxcombo");
+                out bool cancelNow, out int hits))
+            decision = new CancelDecision(cancelNow, cancelNow ? "ok" : "maxcombo");
         else
-            ShouldFire = CancelPolicy.ShouldCancel(kind, timing, hits > 0 ? hits : shot, stateSpeed, s);
+            decision = CancelPolicy.ShouldCancel(kind, timing, hits > 0 ? hits : shot, stateSpeed, s);
         // Stagger is checked here only for immediate cancels; delayed ones are rechecked when due.
         if (s.DelayAfterHit <= 0f)
-            ShouldFire = CancelPolicy.ShouldFireNow(ShouldFire, player.IsStaggering());
+            decision = CancelPolicy.ShouldFireNow(decision, player.IsStaggering());
 
         if (ReviewLog.On)
         {
             ReviewLog.Write("damage", ("kind", kind.ToString()), ("lvl", lvl),
                 ("n", $"{shot}/{timing.DamageEventTimes.Count}"), ("clipT", DebugLine.Num(clipT)),
                 ("clip", clipName), ("stateSpeed", DebugLine.Num(stateSpeed)), ("clipPick", clipPick));
-            LogDecision(kind, lvl, ShouldFire.Cancel, ShouldFire.Reason);
+            LogDecision(kind, lvl, decision.Cancel, decision.Reason);
         }
-        if (!ShouldFire.Cancel) return;
+        if (!decision.Cancel) return;
 
         // With DelayAfterHit 0.1 and a hit at 5.0, the cancel fires on the first Tick at or after
         // 5.1.

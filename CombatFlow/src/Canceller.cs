@@ -6,6 +6,9 @@ namespace CombatFlow;
 
 internal static class Canceller
 {
+    /// <summary>
+    /// Hashes of the attack and emote tags, compared against animator state tag hashes.
+    /// </summary>
     private static readonly int TagAttack = Animator.StringToHash("attack");
     private static readonly int TagEmote = Animator.StringToHash("emote");
     private const string EmoteStop = "emote_stop";
@@ -15,9 +18,6 @@ internal static class Canceller
     /// </summary>
     internal static bool InFlight;
     internal static float LastCancelTime;
-    /// <summary>
-    /// Hashes of the attack and emote tags, compared against animator state tag hashes.
-    /// </summary>
     internal static int? CancelledState;   // state we left; re-entering it within a frame is a detour
     internal static bool Relaunched;       // a new attack already launched on us
 
@@ -282,7 +282,7 @@ internal static class Canceller
     private static string ApplySpeedPlan(Player p, Animator animator, float pauseTimer)
     {
         // Without m_animEvent the animator speed is set to 1 regardless of the plan.
-        if (SpeedPlan.For(pauseTimer).roll || p.m_animEvent == null)
+        if (SpeedPlan.For(pauseTimer).Rollback || p.m_animEvent == null)
         {
             animator.speed = 1f;
             return "speed";

@@ -18,7 +18,7 @@ namespace CombatFlow
         private static bool _hitReported;
         private static bool _tickReported;
 
-        // A hit (DM) was raised: run the policy for it. cancelNow asks the patch to play SF right away.
+        // A hit was raised: run the policy for it. cancelNow asks the caller to cancel right away.
         internal static bool OnHit(Player p, Attack atk, AttackKind kind, CancelSettings s,
                                    string clip, bool clipIsNext, out bool cancelNow, out int swingHit)
         {
@@ -47,9 +47,8 @@ namespace CombatFlow
                 // the run's instance and keys the per-swing hit count.
                 var id = RuntimeHelpers.GetHashCode(atk);
                 swingHit = SwingHits.Register(id, clip);
-                var profileNow = profile;
-                var action = MaxComboPolicy.Decide(profileNow, _state, clip, swingHit, sameAttack, s,
-                    now - _state.StepTime, eligible, staggering, Held(profileNow, p));
+                var action = MaxComboPolicy.Decide(profile, _state, clip, swingHit, sameAttack, s,
+                    now - _state.StepTime, eligible, staggering, Held(profile, p));
                 if (action.Kind == MaxComboActionKind.Abort)
                 {
                     Abort(p, action.Reason);
@@ -57,11 +56,11 @@ namespace CombatFlow
                     if (startProfile != null)
                     {
                         // The menu button interrupted a loop: the new attack starts a fresh run.
-                        profileNow = startProfile;
+                        profile = startProfile;
                         // Abort has already reset the state to Idle, so this is a fresh start: not
                         // the same attack, and zero time since the last step.
-                        action = MaxComboPolicy.Decide(profileNow, _state, clip, swingHit, false, s, 0f,
-                            eligible, staggering, Held(profileNow, p));
+                        action = MaxComboPolicy.Decide(profile, _state, clip, swingHit, false, s, 0f,
+                            eligible, staggering, Held(profile, p));
                     }
                 }
                 switch (action.Kind)
@@ -69,17 +68,17 @@ namespace CombatFlow
                     case MaxComboActionKind.TriggerSwing1:
                     case MaxComboActionKind.TriggerSwing2:
                     {
-                        var trigger = profileNow.TriggerFor(action.Kind);
-                        var plan = Canceller.Chain(p, trigger, clipIsNext, profileNow.SwingTriggers);
+                        var trigger = profile.TriggerFor(action.Kind);
+                        var plan = Canceller.Chain(p, trigger, clipIsNext, profile.SwingTriggers);
                         // No plan means no animator. The run state is left as it was.
                         if (plan == null)
                         {
-                            LogSkip(profileNow, "no_animator", clip, swingHit, priorStep);
+                            LogSkip(profile, "no_animator", clip, swingHit, priorStep);
                             return false;
                         }
                         // The run state advances only after the chain was actually issued.
                         _attack = atk;
-                        _profile = profileNow;
+                        _profile = profile;
                         _state = MaxComboPolicy.Next(_state, action, id, now);
                         LogStep(p, action.Kind, clip, _state.InstanceId, _state.Loop, plan);
                         break;
@@ -102,7 +101,7 @@ namespace CombatFlow
                         break;
                     }
                     default:
-                        LogSkip(profileNow, MaxComboPolicy.SkipReason(profileNow, _state, clip, swingHit, s, eligible, staggering), clip, swingHit, _state.Step);
+                        LogSkip(profile, MaxComboPolicy.SkipReason(profile, _state, clip, swingHit, s, eligible, staggering), clip, swingHit, _state.Step);
                         break;
                 }
                 return MaxComboPolicy.Acts(action.Kind);

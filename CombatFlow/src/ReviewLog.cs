@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace CombatFlow
 {
-    // The CF debug lines, gated by the Debug log setting.
+    // The AC debug lines, gated by the Debug log setting.
     internal static class ReviewLog
     {
         /// <summary>

@@ -78,7 +78,7 @@ namespace CombatFlow
             Rebuild();
         }
 
-        // Writes the active settings as a config line (CF and CL).
+        // Writes the active settings as a config line (AC and CL).
         internal static void LogConfig()
         {
             try

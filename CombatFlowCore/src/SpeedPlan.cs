@@ -10,7 +10,7 @@ namespace CombatFlow.Core
         /// <summary>
         /// Exactly one of the two is ever true; a timer of zero or below rolls back.
         /// </summary>
-        public static (bool roll, bool pause) For(float pauseTimer)
+        public static (bool Rollback, bool Pause) For(float pauseTimer)
         {
             return pauseTimer > 0f ? (false, true) : (true, false);
         }
