@@ -16,7 +16,7 @@ internal static class AttackClearLog
     /// Set whenever a known cause is logged; OnInstanceAbort compares against it, and it starts at
     /// negative infinity so no known cause counts as seen before the first one.
     /// </summary>
-    private static float _lastSeen = float.NegativeInfinity;
+    private static float _lastSeen = AttackClear.Never;
     /// <summary>
     /// Each failure site reports only its first exception, so a getter that throws every frame logs
     /// once.

@@ -51,7 +51,7 @@ namespace CombatFlow
             _maxComboLoopCap = config.Bind("Sword", "Max combo loop cap", defaults.MaxComboLoopCap,
                 new ConfigDescription(
                     "Max combo mode Loop only, sword and Berserker axes: how many extra swings are chained past the first pass before the run ends with a cancel, from 0 to 1000. A still-held button then starts a new attack, which costs stamina again. 0 means no cap: the loop goes on until the button is released or the run is interrupted.",
-                    new AcceptableValueRange<int>(0, 1000),
+                    new AcceptableValueRange<int>(MaxComboPolicy.MinLoopCap, MaxComboPolicy.MaxLoopCap),
                     new ConfigurationManagerAttributes { Order = 83 }));
             _swapButtons = config.Bind("Sword", "Swap attack buttons", defaults.SwapButtons,
                 Describe("With a sword only, swap the primary and secondary attack buttons (press and hold), so the primary button starts the secondary and its Max combo loop and the secondary button the light combo. Block, dodge, jump and movement are unchanged; other weapons, tools and build mode are untouched. Works with a gamepad. Needs Enabled on. Off by default.", 82));
@@ -71,8 +71,8 @@ namespace CombatFlow
                     new ConfigurationManagerAttributes { Order = 90, IsAdvanced = true }));
             _debugLog = config.Bind("Advanced", "Debug log", defaults.DebugLog,
                 Describe("Log the timestamp of every damage event and cancel, for measuring DPS. Off: the mod writes nothing to the log apart from its startup line and errors. Off by default.", 80, advanced: true));
-            // The default is false here, not taken from CancelSettings.Default.
-            _comboLab = config.Bind("Advanced", "Combo lab log", false, Describe("Measurement only: log inputs, attack starts, animator states, blocking and hits of the local player (CL lines), even with Enabled off. Needs Debug log on as well. Off by default.", 70, advanced: true));
+            // The default comes from LogGate, not from CancelSettings.Default.
+            _comboLab = config.Bind("Advanced", "Combo lab log", LogGate.ComboLabLogDefault, Describe("Measurement only: log inputs, attack starts, animator states, blocking and hits of the local player (CL lines), even with Enabled off. Needs Debug log on as well. Off by default.", 70, advanced: true));
             // Any entry change rebuilds the whole snapshot and writes a new config line.
             config.SettingChanged += (_, __) => { Rebuild(); LogConfig(); };
             Rebuild();
@@ -106,7 +106,7 @@ namespace CombatFlow
             new ConfigDescription(text, null, new ConfigurationManagerAttributes
             {
                 Order = order,
-                IsAdvanced = advanced ? (bool?)true : null,
+                IsAdvanced = advanced ? true : null,
             });
 
         private static void Rebuild()

@@ -4,7 +4,7 @@ namespace CombatFlow.Core;
 /// auto-parry.</summary>
 public sealed record CancelSettings(
     bool Enabled, bool Dodge, CancelEmote Emote, float DelayAfterHit, bool DebugLog,
-    bool MaxCombo = false, MaxComboMode MaxComboMode = MaxComboMode.Cycle, int MaxComboLoopCap = 0,
+    bool MaxCombo = false, MaxComboMode MaxComboMode = MaxComboMode.Cycle, int MaxComboLoopCap = MaxComboPolicy.DefaultLoopCap,
     bool SwapButtons = false, bool AutoParry = false, bool AxesMaxCombo = false)
 {
     /// <summary>
@@ -15,7 +15,7 @@ public sealed record CancelSettings(
         Enabled: true, Dodge: true, Emote: CancelEmote.NoNoNo,
         DelayAfterHit: 0f, DebugLog: false,
         MaxCombo: true,
-        MaxComboMode: MaxComboMode.Loop, MaxComboLoopCap: 0,
+        MaxComboMode: MaxComboMode.Loop, MaxComboLoopCap: MaxComboPolicy.DefaultLoopCap,
         SwapButtons: false, AutoParry: false,
         AxesMaxCombo: true);
 }

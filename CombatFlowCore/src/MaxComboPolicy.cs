@@ -37,7 +37,7 @@ namespace CombatFlow.Core
         /// fires.
         /// </summary>
         public static readonly string[] SwingTriggers =
-            { "swing_longsword0", "swing_longsword1", "swing_longsword2" };
+            { "swing_longsword0", Swing1Trigger, Swing2Trigger };
         /// <summary>
         /// Only the two triggers the run fires, for the abort to reset.
         /// </summary>
