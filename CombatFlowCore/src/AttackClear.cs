@@ -7,14 +7,14 @@ namespace CombatFlow.Core;
 /// <summary>Whether a clear of the attack name went unexplained, and which call frames caused it.</summary>
 public static class AttackClear
 {
-    /// <summary>How long a prepare that set the name is plausibly still reading it.</summary>
+    /// <summary>Seconds after a logged clear within which an abort counts as explained by it.</summary>
     public const float Window = 0.1f;
 
-    /// <summary>No prepare has ever named the current name.</summary>
+    /// <summary>No clear has been logged yet.</summary>
     public const float Never = float.NegativeInfinity;
 
-    /// <summary>True when no prepare set the name within the window — the warning shape. The epsilon is the
-    /// clock's own rounding.</summary>
+    /// <summary>True when no clear was logged within the window. The epsilon is the clock's own
+    /// rounding.</summary>
     public static bool Unexplained(float now, float lastSeen)
         => now - lastSeen > Window + 0.0001f;
 

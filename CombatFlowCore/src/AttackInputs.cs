@@ -2,12 +2,8 @@ using System;
 
 namespace CombatFlow.Core
 {
-    // The four trigger reads the attack state machine acts on, carried past the pre-Render
-    // sample (#16). The nine reads it stands in for all sit in the same window, so at the frame
-    // boundary these four take the place of nine reads the OnUpdate defers to that are not
-    // coherent with it; the frame owns the pre-frame reads. A transition edge is forfeited only
-    // where equal input genuinely runs the defer, so a release that runs nothing without our
-    // rules never reads as an edge and hands the stale timer to the next real one.
+    // The frame's primary and secondary attack buttons, press and hold, as SetControls hands
+    // them to the player; Swap attack buttons passes them on Swapped.
     public readonly struct AttackInputs : IEquatable<AttackInputs>
     {
         public bool Attack { get; }

@@ -246,8 +246,8 @@ namespace CombatFlow.Core
                     return state.Running ? state with { StepTime = now } : state;
                 case MaxComboActionKind.CancelNow:
                 case MaxComboActionKind.Abort:
-                    // End actions fall to default and leave the state unchanged; only CancelNow
-                    // and Abort reset it to Idle.
+                    // CancelNow, End's kind too, and Abort end the run: the state goes back to
+                    // Idle.
                     return MaxComboState.Idle;
                 default:
                     return state;

@@ -17,20 +17,13 @@ namespace CombatFlow.Core
         public RecoveryDecision(RecoveryAction action, string reason) { Action = action; Reason = reason; }
     }
 
-    // Pure rule for what to do during a cancel-recovery window. The window goes through two
-    // windups (the just-fired attack finishes, then the emote takes over), so what counts
-    // as a timeout has to follow the action through both: while the emote is up, a release is an immediate stop, holding longer than a
-    // tap is a timeout, and the straggler-fire guard is the only thing keeping the whole
-    // window alive. Held presence rides the play speed, not the emote's own pace: at speed
-    // zero the emote never leaves its windup, so clock time against the holding edge would
-    // call it a timeout while the player is still holding. Everything else about the window
-    // is the original contract: expire after the timeout, and never touch a window that was
-    // not opened by a cancel.
+    // Pure rule for what to do while a cancel is in flight: once fully in the emote, a released
+    // attack button stops it, and so does one held past HeldGrace; after Expiry the window ends,
+    // stopping the emote if it is up. A window that no cancel opened is never touched.
     public static class RecoveryPolicy
     {
-        // Held presence within this counts as one hold. It absorbs the join frames at the
-        // holding edge, where the emote is momentarily in the action's play speed but not
-        // yet playing, so the stopwatch pauses rather than running out.
+        // Seconds fully in the emote that a held attack button is given before the emote is
+        // stopped all the same.
         public const float HeldGrace = 0.1f;
 
         // sinceCancel is the cancel's age on the clock the window is judged by; the caller
@@ -55,7 +48,7 @@ namespace CombatFlow.Core
 
         // The cancel is spent the moment the emote is on its way: either its state is up,
         // or its fade is running and the next state already names it. Until then a fresh
-        // cancel is still outstanding. The test closing the straggler-fire guard.
+        // cancel is still outstanding.
         public static bool EmoteTriggerSpent(bool currentTagIsEmote, bool nextTagIsEmote)
         {
             return currentTagIsEmote || nextTagIsEmote;

@@ -1,10 +1,8 @@
 namespace CombatFlow.Core
 {
-    // Speed and pause answer to the same per-player timer, so on the game's one hold they swing in
-    // opposite directions -- one zeroing the rate while the other puts it back, the way the
-    // attack-state-machine consumers of the inherited flag do on the same guards and the same
-    // frame. Decided as one: the timer open is a pause, the timer closed is a rollback, and no
-    // reading ever reaches both.
+    // How a cancel puts the animation speed back, from the game's pause timer: while it runs,
+    // the pause speed is restored (Pause); once it is out, the animator speed is rolled back to 1
+    // (Rollback).
     public static class SpeedPlan
     {
         /// <summary>

@@ -1,8 +1,7 @@
 namespace CombatFlow.Core
 {
-    // A pauseless cancel must not read as a level-up. The post-cancel window open is the change
-    // the consumer keys on, and at catch-up speed cancel -> attack -> emote collapses into two
-    // samples on one frame, so the level-up emote reads as the window's first attack and fires.
+    // Whether the animator is still on the state a cancel left, within Window of the cancel
+    // (ShouldSkip), and when that state can be forgotten (ShouldForget).
     public static class SpeedSkip
     {
         /// <summary>
@@ -16,9 +15,8 @@ namespace CombatFlow.Core
             return ShouldSkip(cancelledState, false, currentState, nextState, sinceCancel);
         }
 
-        // A post-cancel attack counts as current at the join: samples at the catch-up speed can
-        // skip the attack entirely, so the emote is the next state when the window opens. It
-        // counts while current only.
+        // The cancelled state counts as the current state, or, before a relaunch, as the next
+        // one.
         public static bool ShouldSkip(int? cancelledState, bool relaunched, int currentState, int nextState,
             float sinceCancel)
         {

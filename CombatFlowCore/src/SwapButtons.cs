@@ -12,8 +12,8 @@ namespace CombatFlow.Core
             return s.Enabled && s.SwapButtons;
         }
 
-        // It doubles as the bare-handed machine (swing_sheath -> swing_longsword*), which
-        // must fire on the chain levels alone.
+        // A sword: the secondary is the sword's, and the primary its chain of at least three
+        // swings.
         public static bool IsSword(string secondaryAnimation, string primaryAnimation, int primaryChainLevels)
         {
             // Reuses the max-combo rule with the secondary animation as the attack, so the swap

@@ -1,9 +1,8 @@
 namespace CombatFlow.Core
 {
-    // Counts one max-combo swing's hits. The action reads the swing's last hit as its own
-    // ActionData, so a hit arms the cancel or the next swing on the second one. The count
-    // rides the animation instead: it resets when the attack instance or the fired clip
-    // changes, so an aborted run or a re-levelled attack cannot inherit a stale count.
+    // Counts one max-combo swing's hits, so a swing of two hits (the axes') moves the run on at
+    // its second. The count resets when the attack instance or the fired clip changes, so an
+    // aborted run or a re-levelled attack cannot inherit a stale count.
     public sealed class SwingHitCounter
     {
         int _instance;
